@@ -167,10 +167,10 @@ static int64_t put(Printer *p, int64_t id, const char *mode, const void *dat, in
 /* a new job in the queue holding head and then n bytes of dat, reported as finished */
 static int64_t job(Printer *p, const char *head, const void *dat, int64_t n, int64_t *jobid)
 {
-    int64_t id = nextjob++, size = strlen(head) + n, rc;
+    int64_t id = nextjob++, h = strlen(head), size = h + n, rc;
     char *all = malloc(size + 1);
-    memcpy(all, head, strlen(head));
-    memcpy(all + strlen(head), dat, n);
+    memcpy(all, head, h);
+    memcpy(all + h, dat, n);
     rc = put(p, id, "wb", all, size);
     free(all);
     if (rc < 0)
