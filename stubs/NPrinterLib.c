@@ -349,7 +349,7 @@ int NPrint(const wchar *prt, const unsigned char *dat, unsigned size, int64_t *j
     Printer *p;
     int rc = get(prt, &p);
     if (rc || !p->doc)
-        return NDPrint(prt, dat, size, jobid);
+        return rc ? rc : job(p, "", dat, size, jobid);
     *jobid = p->doc;
     p->docbytes += size;
     return put(p, p->doc, "ab", dat, size);
